@@ -17,9 +17,13 @@ namespace FindObject_wpf
         private void button1_Click(object sender, RoutedEventArgs e)
         {
             testResultName = resultFile_textBox.Text; // エディットボックスの値
-            MainWindow f = new MainWindow();
+            MainWindow f = new MainWindow(this);
             Close();
-            f.ShowDialog();
+        }
+
+        private void button_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
         }
     }
 }

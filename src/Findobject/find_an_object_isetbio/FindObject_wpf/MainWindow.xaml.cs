@@ -116,12 +116,13 @@ namespace FindObject_wpf
 
         public VerticalAlignment Center { get; private set; }
 
-        public MainWindow()
+        public MainWindow(WindowInput inputWin)
         {
             InitializeComponent();
             this.KeyDown += new KeyEventHandler(MyKeyDown);
 
-            resultFileName = "";
+            this.inputWin = inputWin;
+            resultFileName = this.inputWin.testResultName;
 
             myInit();
             this.Hide(); this.Show();  //hide it and then show it again to get it to the front.
@@ -249,7 +250,7 @@ namespace FindObject_wpf
                 System.Windows.MessageBox.Show("The images are too few. Please make sure the number of images in 'my_image_folder' is larger than row number X column number.", "Error");
                 this.Close();
                 this.shutdown();
-
+                return;
             }
             this.trials = new List<int>();
             this.testTrials = new List<List<int>>();
@@ -551,6 +552,7 @@ namespace FindObject_wpf
             }
             
             try {
+                Directory.CreateDirectory(path);
                 System.IO.File.WriteAllText(path + "\\" + fileName, resultList.ToString());
             }catch(Exception e)
             {
@@ -772,6 +774,7 @@ namespace FindObject_wpf
                         float wrongAnswerPercentage = 0.0f;
                         int numWrong = 0;
                         float median_of_rt = compute_median(results, ref wrongAnswerPercentage,ref numWrong, state);
+                        saveResults();
 
 
                         doAnimationOnTouchedObj(whichImageTouched.Item3);
