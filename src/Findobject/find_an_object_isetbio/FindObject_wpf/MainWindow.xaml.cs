@@ -406,7 +406,7 @@ namespace FindObject_wpf
                     fileList.Add(filename);
                     BitmapImage bitmap = new BitmapImage();
                     bitmap.BeginInit();
-                    bitmap.UriSource = new Uri(filename, UriKind.Relative);
+                    bitmap.UriSource = new Uri(filename, UriKind.Absolute);
                     bitmap.CacheOption = BitmapCacheOption.OnLoad;
                     bitmap.EndInit();
                     if (coloured_test_stim)
@@ -428,7 +428,7 @@ namespace FindObject_wpf
                 refFilename = imgFiles[refTrials[trials[curTrialNum]]];
                 BitmapImage bitmap = new BitmapImage();
                 bitmap.BeginInit();
-                bitmap.UriSource = new Uri(refFilename, UriKind.Relative);
+                bitmap.UriSource = new Uri(refFilename, UriKind.Absolute);
                 bitmap.CacheOption = BitmapCacheOption.OnLoad;
                 bitmap.EndInit();
                 if (coloured_ref_stim)
