@@ -315,8 +315,7 @@ namespace FindObject_wpf
                     i += 1;
                 } else
                 {
-                    List<int> chosenNumbers = new List<int>();
-                    chosenNumbers = this.selectMfromN(this.numOfTestStimPerScreen, this.numOfTotalImages);
+                    List<int> chosenNumbers = this.selectMfromN(this.numOfTestStimPerScreen, this.numOfTotalImages);
                     chosenNumbers[this.numOfTestStimPerScreen / 2] = chosenNumbers[i];
                    
                     currentTrialLocations.Add(i);
@@ -486,10 +485,9 @@ namespace FindObject_wpf
         private void displayRefStim()
         {
             myCanvas.Visibility = Visibility.Visible;
-            Rectangle rect = this.refStim;
-            myCanvas.Children.Add(rect);
-            Canvas.SetLeft(rect, leftRightGap + (stimHeight + objectGap) * (numCols / 2));
-            Canvas.SetTop(rect, topBottomGap + (stimHeight+ objectGap) * (numRows / 2));
+            myCanvas.Children.Add(refStim);
+            Canvas.SetLeft(refStim, leftRightGap + (stimHeight + objectGap) * (numCols / 2));
+            Canvas.SetTop(refStim, topBottomGap + (stimHeight+ objectGap) * (numRows / 2));
 
             drawRectOutStim();
             this.test_dispatcherTimer.Start(); // timer to select testStim
@@ -623,7 +621,7 @@ namespace FindObject_wpf
                 median = reactTimeList[num_result_cell / 2];
             }
 
-            wrongAnswerPercentage = (float)num_wrong_cell / (float)num_result_cell *100.0f;
+            wrongAnswerPercentage = (float)num_wrong_cell / num_result_cell *100.0f;
             numWrong = num_wrong_cell;
 
             return median;
@@ -688,7 +686,7 @@ namespace FindObject_wpf
 
                     //record results
                     stopwatchTestStim.Stop();
-                    float reactTimeSec = (float)stopwatchTestStim.ElapsedMilliseconds / 1000.0f;
+                    float reactTimeSec = stopwatchTestStim.ElapsedMilliseconds / 1000.0f;
                     stopwatchTestStim.Reset();
                     String refFilename_striped = this.getFileName(refFilename);
                     ResultCell cell = new ResultCell();
@@ -807,8 +805,6 @@ namespace FindObject_wpf
 
             int mySelectedRectLeft;
             int mySelectedRectTop;
-
-            int totalObjNum = numCols * numRows;
 
             int mySelectedRectRow = objNum / numCols;
 
@@ -940,12 +936,10 @@ namespace FindObject_wpf
 
                     if (title == "test mode")
                     {
-                        string mode_str = Convert.ToString(value);
-                        
-                        if(mode_str == "cr")
+                        if(value == "cr")
                         {
                             this.complete_random = true;
-                        }else if(mode_str == "fr")
+                        }else if(value == "fr")
                         {
                             this.complete_random = false;
                         }else
